@@ -213,9 +213,9 @@ namespace SnapshotArchive {
                 stream.Close();
                 if (((length > 0) 
                             && this.IsCompressible(fileName))) {
-                    // The output buffer is twice the input size to leave room for output that
-                    // grows on incompressible data.
-                    packed = new byte[(data.Length * 2)];
+                    // The output buffer is twice the input size plus a few bytes, to leave room
+                    // for output that grows on incompressible or very small data.
+                    packed = new byte[((data.Length * 2) + 4)];
                     compressedLength = App.Archive.Lzw.LzwEncoder.Encode(data, packed, data.Length);
                     // Compression is kept only if it saves space; otherwise the raw bytes are
                     // stored and Compressed stays false.
@@ -251,6 +251,7 @@ namespace SnapshotArchive {
                     // before entry.Write moves the position, because FileLocation is itself part
                     // of the header being written.
                     entry.FileLocation = ((writer.Seek(0, SeekOrigin.End) + entry.HeaderSize()));
+                    entry.HeaderLocation = (entry.FileLocation - entry.HeaderSize());
                     entry.Write(writer);
                     if ((length > 0)) {
                         writer.Write(packed, 0, ((int)(compressedLength)));
@@ -334,13 +335,13 @@ namespace SnapshotArchive {
                 break;
             }
             this.host.Log("remove old entries thread begin");
-            int daysToKeep = this.host.DaysToKeep;
+            int daysToKeep = this.host.RemoveOlderThanDays;
             TimeSpan age = new TimeSpan(daysToKeep, 0, 0, 0);
             DateTime cutoff = DateTime.Now;
             cutoff = cutoff.Subtract(age);
             this.host.Log("Removing old entries...");
             foreach (ArchiveEntry entry in this.documentList) {
-                // An entry is expired when its timestamp is earlier than now minus DaysToKeep
+                // An entry is expired when its timestamp is earlier than now minus RemoveOlderThanDays
                 // days.
                 if ((cutoff.CompareTo(entry.TimeStamp) > 0)) {
                     App.Archive.ArchiveRecord record = this.host.FindRecord(entry.FullName());
@@ -348,7 +349,7 @@ namespace SnapshotArchive {
                     // is.
                     if (((record != null) 
                                 && (record.SnapshotCount > 1))) {
-                        ((Control)(this.host.StatusControl)).Text = ("Overflow action - deleting old snapshot of " 
+                        ((Control)(this.host.StatusLabel)).Text = ("Overflow action - deleting old snapshot of " 
                                     + record.FullName);
                         record.SnapshotCount--;
                         // Only the in-memory entry is flagged here; ArchiveChanged tells the host

@@ -15,6 +15,7 @@ namespace App.Archive {
 		private System.Windows.Forms.GroupBox docTypesGroupBox;
 		public System.Windows.Forms.CheckedListBox DocTypesList;
 		private System.Windows.Forms.Button addDocTypeButton;
+		private System.Windows.Forms.Button removeDocTypeButton;
 		private System.Windows.Forms.GroupBox foundGroupBox;
 		public System.Windows.Forms.Button SaveButton;
 		private System.Windows.Forms.Button closeButton;
@@ -68,6 +69,7 @@ namespace App.Archive {
 			this.docTypesGroupBox = new System.Windows.Forms.GroupBox();
 			this.DocTypesList = new System.Windows.Forms.CheckedListBox();
 			this.addDocTypeButton = new System.Windows.Forms.Button();
+			this.removeDocTypeButton = new System.Windows.Forms.Button();
 			this.SaveButton = new System.Windows.Forms.Button();
 			this.closeButton = new System.Windows.Forms.Button();
 			this.browseButton = new System.Windows.Forms.Button();
@@ -92,6 +94,7 @@ namespace App.Archive {
 			this.docTypesGroupBox.BackColor = System.Drawing.Color.Transparent;
 			this.docTypesGroupBox.Controls.Add(this.DocTypesList);
 			this.docTypesGroupBox.Controls.Add(this.addDocTypeButton);
+			this.docTypesGroupBox.Controls.Add(this.removeDocTypeButton);
 			this.docTypesGroupBox.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.docTypesGroupBox.Location = new System.Drawing.Point(8, 16);
 			this.docTypesGroupBox.Name = "groupBox1";
@@ -120,6 +123,16 @@ namespace App.Archive {
 			this.addDocTypeButton.TabIndex = 1;
 			this.addDocTypeButton.Text = "Add New Type";
 			this.addDocTypeButton.Click += new System.EventHandler(this.AddDocTypeButton_Click);
+			// 
+			// removeDocTypeButton
+			// 
+			this.removeDocTypeButton.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+			this.removeDocTypeButton.Location = new System.Drawing.Point(136, 200);
+			this.removeDocTypeButton.Name = "removeDocTypeButton";
+			this.removeDocTypeButton.Size = new System.Drawing.Size(96, 24);
+			this.removeDocTypeButton.TabIndex = 2;
+			this.removeDocTypeButton.Text = "Remove Type";
+			this.removeDocTypeButton.Click += new System.EventHandler(this.RemoveDocType_Click);
 			// 
 			// saveButton
 			// 
@@ -356,7 +369,7 @@ namespace App.Archive {
 					record.ListItem=item;
 					// The analyzer fills score by reference; the same variable is reused for every
 					// file without being reset.
-					host.Analyzer.Analyze(record.FullPath,ref score);
+					host.Analyzer.Analyze(record.FullName,ref score);
 					record.Score=score;
 					item.SubItems.Add(fileInfo.DirectoryName);
 					item.SubItems.Add("Yes");
@@ -366,7 +379,7 @@ namespace App.Archive {
 					item.SubItems.Add(""+((record.Score*100)/host.Analyzer.TotalScore)+"%");
 					item=this.host.RecordsListView.Items.Add(item);
 				} else {
-					record.Shielded=true;
+					record.Active=true;
 					ListViewItem existingItem=record.ListItem;
 					// Sub-items are removed from index 4 down to 2 so earlier removals do not
 					// shift the later indexes; the three are then added back in the same column

@@ -47,18 +47,18 @@ namespace App.Archive {
 
       this.host = host;
       this.record = record;
-      listItem = record.l1100101;
+      listItem = record.ListItem;
       docNameTextBox.Text = record.sName;
-      folderTextBox.Text = record.l1110101;
+      folderTextBox.Text = record.DirectoryName;
 
-      if (this.host.O1100110 != null)
+      if (this.host.Archive != null)
         LoadSnapshots();
     }
 
     void LoadSnapshots() {
       // Index i of snapshotDates matches list item i, so a selected list index picks the snapshot
       // date to pass to the archive.
-      snapshotDates = host.O1100110.O11011010(record.O1101000);
+      snapshotDates = host.Archive.GetSnapshotTimes(record.FullName);
       snapshotListBox.Items.Clear();
       foreach (DateTime date in snapshotDates) {
         snapshotListBox.Items.Add(date.DayOfWeek.ToString() + " " + date.ToShortDateString() + " " + date.ToLongTimeString());
@@ -228,70 +228,70 @@ namespace App.Archive {
     }
 
     void OpenSnapshot() {
-      // Polls every 100 ms until host.l1011011 is clear, then sets it; the check and the set are
+      // Polls every 100 ms until host.Busy is clear, then sets it; the check and the set are
       // separate steps, so two threads can both pass the loop.
-      while (host.l1011011) {
+      while (host.Busy) {
         Thread.Sleep(100);
       }
-      host.l1011011 = true;
+      host.Busy = true;
 
       // Uses the first selected index only; the click handler already required exactly one
       // selection.
-      if (host.O1100110.O11100010(record.O1101000, (DateTime)snapshotDates[snapshotListBox.SelectedIndices[0]], tempFilePath)) {
+      if (host.Archive.ExtractSnapshot(record.FullName, (DateTime)snapshotDates[snapshotListBox.SelectedIndices[0]], tempFilePath)) {
         try {
           // Marks the copy read-only before launching it, so edits in the opened program do not go
           // back into the temp snapshot.
           File.SetAttributes(tempFilePath, FileAttributes.ReadOnly);
           System.Diagnostics.Process process = System.Diagnostics.Process.Start(tempFilePath);
-          // The temp path is added to a list on host.O1001010 before host.l11010001 is set.
-          host.O1001010.ll11110110100100.Add(tempFilePath);
-          host.l11010001 = true;
+          // The temp path is added to a list on host.Settings before host.SnapshotOpened is set.
+          host.Settings.TempFiles.Add(tempFilePath);
+          host.SnapshotOpened = true;
         }
         catch (Exception ex) {
           Message message = new Message();
-          message.O10110010 = ex.Message;
-          message.l10110011 = "Open Document Snapshot";
-          message.O10110100 = MessageBoxButtons.OK;
-          message.l10110101 = MessageBoxIcon.Exclamation;
-          host.O10110110.Enqueue(message);
+          message.Text = ex.Message;
+          message.Caption = "Open Document Snapshot";
+          message.Buttons = MessageBoxButtons.OK;
+          message.Icon = MessageBoxIcon.Exclamation;
+          host.MessageQueue.Enqueue(message);
         }
       }
       else {
         Message message = new Message();
-        // Failures are queued on host.O10110110 rather than shown, since this runs off the UI
+        // Failures are queued on host.MessageQueue rather than shown, since this runs off the UI
         // thread.
-        message.O10110010 = "There was an error retrieving the snapshot from the archive,\npossibly due to an overflow action to remove old snapshots";
-        message.l10110011 = "Open Document Snapshot";
-        message.O10110100 = MessageBoxButtons.OK;
-        message.l10110101 = MessageBoxIcon.Error;
-        host.O10110110.Enqueue(message);
+        message.Text = "There was an error retrieving the snapshot from the archive,\npossibly due to an overflow action to remove old snapshots";
+        message.Caption = "Open Document Snapshot";
+        message.Buttons = MessageBoxButtons.OK;
+        message.Icon = MessageBoxIcon.Error;
+        host.MessageQueue.Enqueue(message);
       }
 
       // Cleared on both branches; an exception thrown outside the try would leave it set and stall
       // the other workers.
-      host.l1011011 = false;
+      host.Busy = false;
     }
 
     void SaveSnapshot() {
-      while (host.l1011011) {
+      while (host.Busy) {
         Thread.Sleep(100);
       }
-      host.l1011011 = true;
+      host.Busy = true;
 
-      if (host.O1001010.ll0101110001001)
-        host.l1011101("Saved snapshot of " + record.O1101000 + " to " + saveFileDialog.FileName);
+      if (host.Settings.VerboseLogging)
+        host.Log("Saved snapshot of " + record.FullName + " to " + saveFileDialog.FileName);
       // SelectedIndex in a multi-select list is the lowest selected index; the click handler
       // allows only one selection.
-      if (!host.O1100110.O11100010(record.O1101000, (DateTime)snapshotDates[snapshotListBox.SelectedIndex], saveFileDialog.FileName)) {
+      if (!host.Archive.ExtractSnapshot(record.FullName, (DateTime)snapshotDates[snapshotListBox.SelectedIndex], saveFileDialog.FileName)) {
         Message message = new Message();
-        message.O10110010 = "There was an error retrieving the snapshot from the archive,\npossibly due to an overflow action to remove old snapshots";
-        message.l10110011 = "Open Document Snapshot";
-        message.O10110100 = MessageBoxButtons.OK;
-        message.l10110101 = MessageBoxIcon.Error;
-        host.O10110110.Enqueue(message);
+        message.Text = "There was an error retrieving the snapshot from the archive,\npossibly due to an overflow action to remove old snapshots";
+        message.Caption = "Open Document Snapshot";
+        message.Buttons = MessageBoxButtons.OK;
+        message.Icon = MessageBoxIcon.Error;
+        host.MessageQueue.Enqueue(message);
       }
 
-      host.l1011011 = false;
+      host.Busy = false;
     }
 
     void saveAsButton_Click(object sender, System.EventArgs e) {
@@ -312,8 +312,8 @@ namespace App.Archive {
     }
 
     void openButton_Click(object sender, System.EventArgs e) {
-      // Reset on every click because line 307 appends a file name to this field.
-      tempFilePath = host.l100101011 + "\\temp\\";
+      // Reset on every click because the random name below is appended to this field.
+      tempFilePath = host.DataFolder + "\\temp\\";
       if (snapshotListBox.SelectedItems.Count != 1) {
         MessageBox.Show("Please select a single snapshot to open", "Open Snapshot", MessageBoxButtons.OK, MessageBoxIcon.Information);
       }
@@ -340,46 +340,46 @@ namespace App.Archive {
     }
 
     void RemoveSnapshots() {
-      while (host.l1011011) {
-        if (host.O1011100)
-          host.l1011101("DEBUG - Remove snapshots sleep");
+      while (host.Busy) {
+        if (host.DebugMode)
+          host.Log("DEBUG - Remove snapshots sleep");
         Thread.Sleep(100);
       }
-      host.l1011011 = true;
+      host.Busy = true;
 
-      if (host.O1011100)
-        host.l1011101("DEBUG - Remove snapshots begin");
+      if (host.DebugMode)
+        host.Log("DEBUG - Remove snapshots begin");
 
-      if (host.O1001010.ll0101110001001)
-        host.l1011101("Removing " + snapshotListBox.SelectedItems.Count + " snapshot(s) of " + record.O1101000);
-      // Reads the list box selection from the worker thread; removals are batched, then line 332
+      if (host.Settings.VerboseLogging)
+        host.Log("Removing " + snapshotListBox.SelectedItems.Count + " snapshot(s) of " + record.FullName);
+      // Reads the list box selection from the worker thread; removals are batched, then UpdateSummary
       // is called once after the loop.
       for (int i = 0; i < snapshotListBox.SelectedItems.Count; i++)
-        host.O1100110.O11011100(record.O1101000, (DateTime)snapshotDates[snapshotListBox.SelectedIndices[i]], false);
-      host.O1100110.l10101101();
+        host.Archive.RemoveSnapshot(record.FullName, (DateTime)snapshotDates[snapshotListBox.SelectedIndices[i]], false);
+      host.Archive.UpdateSummary();
 
-      host.O1101110();
+      host.RefreshDisplay();
 
       if (!removingLast) {
         // After removal the record is refreshed and the dialog reloads the remaining dates.
-        record.l1101001 = host.O1100110.l10111101(record.O1101000);
-        host.l11001111(record);
-        host.O110011100();
+        record.TotalSize = host.Archive.GetCompressedSize(record.FullName);
+        host.UpdateRecord(record);
+        host.SaveRecords();
         LoadSnapshots();
       }
       else {
         // Last snapshot gone: the record leaves the host list and its list view item, then the
         // dialog closes.
-        host.l1101011.Items.Remove(record.l1100101);
-        host.l1100011.Remove(record);
-        host.O110011100();
+        host.RecordsListView.Items.Remove(record.ListItem);
+        host.Records.Remove(record);
+        host.SaveRecords();
         this.Close();
       }
 
-      host.l1011011 = false;
+      host.Busy = false;
 
-      if (host.O1011100)
-        host.l1011101("DEBUG - Remove snapshots end");
+      if (host.DebugMode)
+        host.Log("DEBUG - Remove snapshots end");
     }
 
     void removeButton_Click(object sender, System.EventArgs e) {

@@ -25,7 +25,7 @@ namespace App.Archive.Security
             {
                 long i = 0;
                 long j = 0;
-                Encoding encoding = Encoding.Default;
+                Encoding encoding = Encoding.GetEncoding(1252);
                 byte[] input = encoding.GetBytes(clearText);
                 byte[] output = new byte[input.Length];
                 byte[] box = new byte[StateSize];
