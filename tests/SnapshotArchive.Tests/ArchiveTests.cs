@@ -1,0 +1,125 @@
+using System;
+using System.Collections;
+using System.IO;
+using App.Archive;
+using App.Archive.Security;
+using SnapshotArchive;
+using Xunit;
+
+public class ArchiveTests {
+	static readonly DateTime Monday = new DateTime(2026, 3, 2, 9, 0, 0);
+
+	[Fact]
+	public void ReopenedArchiveMergesEntriesIntoRecordsAndExtractsThem() {
+		string folder = Harness.Folder();
+		string path = Harness.Document(folder, "plan.txt", "first draft of the plan, first draft of the plan", Monday);
+		using (ArchiveHost host = Harness.Start(folder)) {
+			long stored = 0;
+			Assert.True(host.Archive.AddSnapshotIfChanged(path, ref stored));
+			File.WriteAllText(path, "second draft");
+			File.SetLastWriteTime(path, Monday.AddDays(1));
+			Assert.True(host.Archive.AddSnapshotIfChanged(path, ref stored));
+			ArchiveRecord record = new ArchiveRecord("plan.txt", folder);
+			host.Archive.SetActive(record.FullName, false);
+			host.Archive.SetColor(record.FullName, 0xFF00FF00);
+
+			ArrayList records = new ArrayList();
+			DocumentArchive reopened = new DocumentArchive(host.Archive.ArchivePath, records, host);
+			Assert.True(reopened.FileOpened);
+			ArchiveRecord merged = (ArchiveRecord) Assert.Single(records);
+			Assert.Equal(record.FullName, merged.FullName);
+			Assert.Equal(2, merged.SnapshotCount);
+			Assert.Equal(reopened.GetCompressedSize(record.FullName), merged.TotalSize);
+			Assert.Equal(Monday, merged.FirstSnapshot);
+			Assert.Equal(Monday.AddDays(1), merged.LastSnapshot);
+			Assert.False(merged.Active);
+			Assert.Equal(0xFF00FF00, merged.Color);
+
+			string copy = Path.Combine(folder, "copy.txt");
+			Assert.True(reopened.ExtractSnapshot(record.FullName, Monday, copy));
+			Assert.Equal("first draft of the plan, first draft of the plan", File.ReadAllText(copy));
+		}
+	}
+
+	[Fact]
+	public void SnapshotsAreCompressedUnlessPictureTinyOrNoGain() {
+		string folder = Harness.Folder();
+		string text = "";
+		for (int i = 0; i < 200; i++) text += "shield the document " + (i % 7) + "\n";
+		string[] paths = {
+			Harness.Document(folder, "notes.txt", text, Monday),
+			Harness.Document(folder, "photo.jpg", text, Monday),
+			Harness.Document(folder, "tiny.txt", "hi\n", Monday),
+			Harness.Document(folder, "empty.txt", "", Monday)};
+		using (ArchiveHost host = Harness.Start(folder)) {
+			foreach (string path in paths) {
+				long stored = -1;
+				Assert.True(host.Archive.AddSnapshotIfChanged(path, ref stored));
+				long length = new FileInfo(path).Length;
+				if (path.EndsWith("notes.txt")) Assert.InRange(stored, 1, length / 3);
+				else Assert.Equal(length, stored);
+				FileInfo info = new FileInfo(path);
+				string copy = path + ".out";
+				Assert.True(host.Archive.ExtractSnapshot(info.DirectoryName + "\\" + info.Name, Monday, copy));
+				Assert.Equal(File.ReadAllText(path), File.ReadAllText(copy));
+			}
+			Assert.Empty(Harness.Queued(host));
+		}
+	}
+
+	[Fact]
+	public void ArchiveOpenedWithRemovedEntriesIsCompacted() {
+		string folder = Harness.Folder();
+		string path = Harness.Document(folder, "memo.txt", "memo one", Monday);
+		Harness.Listed(folder, path);
+		string archivePath;
+		long before;
+		using (ArchiveHost host = Harness.Start(folder)) {
+			Harness.Poll(host);
+			File.WriteAllText(path, "memo two");
+			File.SetLastWriteTime(path, Monday.AddHours(1));
+			Harness.Poll(host);
+			host.Archive.RemoveSnapshot(Harness.Record(host, path).FullName, Monday, false);
+			archivePath = host.Archive.ArchivePath;
+			before = new FileInfo(archivePath).Length;
+		}
+		using (ArchiveHost host = Harness.Start(folder)) {
+			Assert.False(host.Archive.ShuffleNeeded);
+			Assert.True(new FileInfo(archivePath).Length < before);
+			Assert.Equal(1, Harness.Record(host, path).SnapshotCount);
+			Assert.Equal(Monday.AddHours(1), Assert.Single(host.Archive.GetSnapshotTimes(Harness.Record(host, path).FullName)));
+		}
+	}
+
+	[Fact]
+	public void WriteErrorMovesToTheNextDestinationOnlyWhenThereIsOne() {
+		string folder = Harness.Folder();
+		string spare = Harness.Folder();
+		string path = Harness.Document(folder, "memo.txt", "memo", Monday);
+		using (ArchiveHost host = Harness.Start(folder)) {
+			long stored = 0;
+			File.SetAttributes(host.Archive.ArchivePath, FileAttributes.Normal);
+			File.Delete(host.Archive.ArchivePath);
+			host.Archive.AddSnapshot(path, ref stored);
+			Assert.Contains("Cannot switch to new destination because only a single destination is defined", Assert.Single(Harness.Queued(host)));
+
+			host.Settings.Destinations.Add(spare);
+			host.Archive.AddSnapshot(path, ref stored);
+			Assert.Equal(1, host.Settings.DestinationIndex);
+			Assert.Equal(spare + "\\docshld.dsv", host.Archive.ArchivePath);
+			Assert.Equal("Switching to use destination " + spare + " as primary archive location", Assert.Single(Harness.Queued(host)));
+		}
+	}
+
+	[Fact]
+	public void StreamCipherDecryptsWhatItEncrypted() {
+		StreamCipher cipher = new StreamCipher();
+		cipher.Key = "secret";
+		cipher.InClearText = "Hello shielded world";
+		Assert.True(cipher.Encrypt());
+		Assert.NotEqual("Hello shielded world", cipher.CipherText);
+		cipher.InClearText = "";
+		Assert.True(cipher.Decrypt());
+		Assert.Equal("Hello shielded world", cipher.InClearText);
+	}
+}
