@@ -7,17 +7,15 @@ using SnapshotArchive;
 using Xunit;
 
 public class ArchiveTests {
-	static readonly DateTime Monday = new DateTime(2026, 3, 2, 9, 0, 0);
-
 	[Fact]
 	public void ReopenedArchiveMergesEntriesIntoRecordsAndExtractsThem() {
 		string folder = Harness.Folder();
-		string path = Harness.Document(folder, "plan.txt", "first draft of the plan, first draft of the plan", Monday);
+		string path = Harness.Document(folder, "plan.txt", "first draft of the plan, first draft of the plan", Harness.Monday);
 		using (ArchiveHost host = Harness.Start(folder)) {
 			long stored = 0;
 			Assert.True(host.Archive.AddSnapshotIfChanged(path, ref stored));
 			File.WriteAllText(path, "second draft");
-			File.SetLastWriteTime(path, Monday.AddDays(1));
+			File.SetLastWriteTime(path, Harness.Monday.AddDays(1));
 			Assert.True(host.Archive.AddSnapshotIfChanged(path, ref stored));
 			ArchiveRecord record = new ArchiveRecord("plan.txt", folder);
 			host.Archive.SetActive(record.FullName, false);
@@ -30,13 +28,13 @@ public class ArchiveTests {
 			Assert.Equal(record.FullName, merged.FullName);
 			Assert.Equal(2, merged.SnapshotCount);
 			Assert.Equal(reopened.GetCompressedSize(record.FullName), merged.TotalSize);
-			Assert.Equal(Monday, merged.FirstSnapshot);
-			Assert.Equal(Monday.AddDays(1), merged.LastSnapshot);
+			Assert.Equal(Harness.Monday, merged.FirstSnapshot);
+			Assert.Equal(Harness.Monday.AddDays(1), merged.LastSnapshot);
 			Assert.False(merged.Active);
 			Assert.Equal(0xFF00FF00, merged.Color);
 
 			string copy = Path.Combine(folder, "copy.txt");
-			Assert.True(reopened.ExtractSnapshot(record.FullName, Monday, copy));
+			Assert.True(reopened.ExtractSnapshot(record.FullName, Harness.Monday, copy));
 			Assert.Equal("first draft of the plan, first draft of the plan", File.ReadAllText(copy));
 		}
 	}
@@ -47,10 +45,10 @@ public class ArchiveTests {
 		string text = "";
 		for (int i = 0; i < 200; i++) text += "shield the document " + (i % 7) + "\n";
 		string[] paths = {
-			Harness.Document(folder, "notes.txt", text, Monday),
-			Harness.Document(folder, "photo.jpg", text, Monday),
-			Harness.Document(folder, "tiny.txt", "hi\n", Monday),
-			Harness.Document(folder, "empty.txt", "", Monday)};
+			Harness.Document(folder, "notes.txt", text, Harness.Monday),
+			Harness.Document(folder, "photo.jpg", text, Harness.Monday),
+			Harness.Document(folder, "tiny.txt", "hi\n", Harness.Monday),
+			Harness.Document(folder, "empty.txt", "", Harness.Monday)};
 		using (ArchiveHost host = Harness.Start(folder)) {
 			foreach (string path in paths) {
 				long stored = -1;
@@ -60,7 +58,7 @@ public class ArchiveTests {
 				else Assert.Equal(length, stored);
 				FileInfo info = new FileInfo(path);
 				string copy = path + ".out";
-				Assert.True(host.Archive.ExtractSnapshot(info.DirectoryName + "\\" + info.Name, Monday, copy));
+				Assert.True(host.Archive.ExtractSnapshot(info.DirectoryName + "\\" + info.Name, Harness.Monday, copy));
 				Assert.Equal(File.ReadAllText(path), File.ReadAllText(copy));
 			}
 			Assert.Empty(Harness.Queued(host));
@@ -70,16 +68,16 @@ public class ArchiveTests {
 	[Fact]
 	public void ArchiveOpenedWithRemovedEntriesIsCompacted() {
 		string folder = Harness.Folder();
-		string path = Harness.Document(folder, "memo.txt", "memo one", Monday);
+		string path = Harness.Document(folder, "memo.txt", "memo one", Harness.Monday);
 		Harness.Listed(folder, path);
 		string archivePath;
 		long before;
 		using (ArchiveHost host = Harness.Start(folder)) {
 			Harness.Poll(host);
 			File.WriteAllText(path, "memo two");
-			File.SetLastWriteTime(path, Monday.AddHours(1));
+			File.SetLastWriteTime(path, Harness.Monday.AddHours(1));
 			Harness.Poll(host);
-			host.Archive.RemoveSnapshot(Harness.Record(host, path).FullName, Monday, false);
+			host.Archive.RemoveSnapshot(Harness.Record(host, path).FullName, Harness.Monday, false);
 			archivePath = host.Archive.ArchivePath;
 			before = new FileInfo(archivePath).Length;
 		}
@@ -87,7 +85,7 @@ public class ArchiveTests {
 			Assert.False(host.Archive.ShuffleNeeded);
 			Assert.True(new FileInfo(archivePath).Length < before);
 			Assert.Equal(1, Harness.Record(host, path).SnapshotCount);
-			Assert.Equal(Monday.AddHours(1), Assert.Single(host.Archive.GetSnapshotTimes(Harness.Record(host, path).FullName)));
+			Assert.Equal(Harness.Monday.AddHours(1), Assert.Single(host.Archive.GetSnapshotTimes(Harness.Record(host, path).FullName)));
 		}
 	}
 
@@ -95,7 +93,7 @@ public class ArchiveTests {
 	public void WriteErrorMovesToTheNextDestinationOnlyWhenThereIsOne() {
 		string folder = Harness.Folder();
 		string spare = Harness.Folder();
-		string path = Harness.Document(folder, "memo.txt", "memo", Monday);
+		string path = Harness.Document(folder, "memo.txt", "memo", Harness.Monday);
 		using (ArchiveHost host = Harness.Start(folder)) {
 			long stored = 0;
 			File.SetAttributes(host.Archive.ArchivePath, FileAttributes.Normal);

@@ -7,16 +7,14 @@ using App.Archive;
 using Xunit;
 
 public class DialogTests {
-	static readonly DateTime Monday = new DateTime(2026, 3, 2, 9, 0, 0);
-
 	[Fact]
 	public void AddMultipleDocumentsSearchesAFolderAndAddsWhatItFound() {
 		string folder = Harness.Folder();
 		Directory.CreateDirectory(Path.Combine(folder, "sub"));
-		string listed = Harness.Document(folder, "listed.txt", "listed", Monday);
-		string found = Harness.Document(folder, "found.txt", "found", Monday);
-		string nested = Harness.Document(folder, "sub/nested.txt", "nested", Monday);
-		Harness.Document(folder, "other.doc", "other", Monday);
+		string listed = Harness.Document(folder, "listed.txt", "listed", Harness.Monday);
+		string found = Harness.Document(folder, "found.txt", "found", Harness.Monday);
+		string nested = Harness.Document(folder, "sub/nested.txt", "nested", Harness.Monday);
+		Harness.Document(folder, "other.doc", "other", Harness.Monday);
 		Harness.Listed(folder, listed);
 		using (ArchiveHost host = Harness.Start(folder)) {
 			Harness.Record(host, listed).Active = false;
@@ -89,14 +87,14 @@ public class DialogTests {
 	[Fact]
 	public void SnapshotDetailOpensSavesAndRemovesSnapshots() {
 		string folder = Harness.Folder();
-		string path = Harness.Document(folder, "thesis.txt", "chapter one", Monday);
-		string waiting = Harness.Document(folder, "waiting.txt", "not yet", Monday);
+		string path = Harness.Document(folder, "thesis.txt", "chapter one", Harness.Monday);
+		string waiting = Harness.Document(folder, "waiting.txt", "not yet", Harness.Monday);
 		Harness.Listed(folder, path, waiting);
 		using (ArchiveHost host = Harness.Start(folder)) {
 			Harness.Record(host, waiting).Active = false;
 			Harness.Poll(host);
 			File.WriteAllText(path, "chapter two");
-			File.SetLastWriteTime(path, Monday.AddHours(1));
+			File.SetLastWriteTime(path, Harness.Monday.AddHours(1));
 			Harness.Poll(host);
 			ArchiveRecord record = Harness.Record(host, path);
 
@@ -125,7 +123,7 @@ public class DialogTests {
 
 			Assert.Equal(new[] {"Remove Snapshots: Are you sure you want to remove the selected snapshots for this document?"}, Harness.Answering(() => Harness.Click(detail, "removeButton_Click"), box => DialogResult.Yes));
 			Harness.Join(detail, "removeThread");
-			Assert.Equal(Monday.AddHours(1), Assert.Single(host.Archive.GetSnapshotTimes(record.FullName)));
+			Assert.Equal(Harness.Monday.AddHours(1), Assert.Single(host.Archive.GetSnapshotTimes(record.FullName)));
 			Assert.Single(snapshots.Items);
 			Assert.Equal(host.Archive.GetCompressedSize(record.FullName), record.TotalSize);
 

@@ -13,6 +13,8 @@ using Xunit;
 /// Starts the main window on a data folder of its own and reaches the handlers a user's clicks run.
 /// </summary>
 static class Harness {
+	public static readonly DateTime Monday = new DateTime(2026, 3, 2, 9, 0, 0);
+
 	public static string Folder() {
 		string folder = Path.Combine(Path.GetTempPath(), "archive-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(folder);

@@ -7,12 +7,10 @@ using App.Archive;
 using Xunit;
 
 public class HostTests {
-	static readonly DateTime Monday = new DateTime(2026, 3, 2, 9, 0, 0);
-
 	[Fact]
 	public void StartListsRecordsAndArchiveFromTheDataFolder() {
 		string folder = Harness.Folder();
-		string path = Harness.Document(folder, "budget.txt", "budget", Monday);
+		string path = Harness.Document(folder, "budget.txt", "budget", Harness.Monday);
 		Harness.Listed(folder, path);
 		using (ArchiveHost host = Harness.Start(folder)) Harness.Poll(host);
 		using (ArchiveHost host = Harness.Start(folder)) {
@@ -46,7 +44,7 @@ public class HostTests {
 	[Fact]
 	public void AddDocumentAddsAnExistingFileAndRefusesOthers() {
 		string folder = Harness.Folder();
-		string path = Harness.Document(folder, "letter.txt", "Dear reader", Monday);
+		string path = Harness.Document(folder, "letter.txt", "Dear reader", Harness.Monday);
 		using (ArchiveHost host = Harness.Start(folder)) {
 			AddDocument(host, path, DialogResult.Cancel);
 			AddDocument(host, "", DialogResult.OK);
@@ -65,8 +63,8 @@ public class HostTests {
 	[Fact]
 	public void PollSnapshotsActiveDocumentsWrittenSinceTheirLastSnapshot() {
 		string folder = Harness.Folder();
-		string changed = Harness.Document(folder, "changed.txt", "version one", Monday);
-		string paused = Harness.Document(folder, "paused.txt", "paused", Monday);
+		string changed = Harness.Document(folder, "changed.txt", "version one", Harness.Monday);
+		string paused = Harness.Document(folder, "paused.txt", "paused", Harness.Monday);
 		Harness.Listed(folder, changed, paused);
 		using (ArchiveHost host = Harness.Start(folder)) {
 			Harness.Record(host, paused).Active = false;
@@ -77,12 +75,12 @@ public class HostTests {
 			Assert.Equal(0, Harness.Record(host, paused).SnapshotCount);
 
 			File.WriteAllText(changed, "version two, longer");
-			File.SetLastWriteTime(changed, Monday.AddMinutes(5));
+			File.SetLastWriteTime(changed, Harness.Monday.AddMinutes(5));
 			host.Settings.VerboseLogging = false;
 			Harness.Poll(host);
 			Assert.Equal(2, record.SnapshotCount);
-			Assert.Equal(Monday, record.FirstSnapshot);
-			Assert.Equal(Monday.AddMinutes(5), record.LastSnapshot);
+			Assert.Equal(Harness.Monday, record.FirstSnapshot);
+			Assert.Equal(Harness.Monday.AddMinutes(5), record.LastSnapshot);
 			Assert.Equal(host.Archive.GetCompressedSize(record.FullName), record.TotalSize);
 			Assert.Equal("Archive: " + host.Archive.Summary, ((Label) Harness.Get(host, "summaryLabel")).Text);
 		}
@@ -94,7 +92,7 @@ public class HostTests {
 	[Fact]
 	public void ActiveAndColourSurviveARestart() {
 		string folder = Harness.Folder();
-		string path = Harness.Document(folder, "draft.txt", "draft", Monday);
+		string path = Harness.Document(folder, "draft.txt", "draft", Harness.Monday);
 		Harness.Listed(folder, path);
 		using (ArchiveHost host = Harness.Start(folder)) {
 			Harness.Poll(host);
@@ -103,7 +101,7 @@ public class HostTests {
 			Assert.Single(Harness.Answering(() => Harness.Click(host, "ColorButton_Click"), form => DialogResult.OK));
 			Assert.Equal("No", Harness.Record(host, path).ListItem.SubItems[2].Text);
 		}
-		File.SetLastWriteTime(path, Monday.AddDays(1));
+		File.SetLastWriteTime(path, Harness.Monday.AddDays(1));
 		using (ArchiveHost host = Harness.Start(folder)) {
 			ArchiveRecord record = Harness.Record(host, path);
 			Assert.False(record.Active);
