@@ -316,8 +316,9 @@ namespace App.Archive {
 		/// before the name, so both count as one separator.
 		/// </summary>
 		public ArchiveRecord FindRecord(string fullName) {
+			string wanted=fullName.Replace('/','\\').ToLower();
 			foreach (ArchiveRecord record in Records) {
-				if (record.FullName.Replace('/','\\').ToLower().Equals(fullName.Replace('/','\\').ToLower())) return record;
+				if (record.FullName.Replace('/','\\').ToLower().Equals(wanted)) return record;
 			}
 			return null;
 		}
