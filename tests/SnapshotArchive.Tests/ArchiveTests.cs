@@ -14,8 +14,7 @@ public class ArchiveTests {
 		using (ArchiveHost host = Harness.Start(folder)) {
 			long stored = 0;
 			Assert.True(host.Archive.AddSnapshotIfChanged(path, ref stored));
-			File.WriteAllText(path, "second draft");
-			File.SetLastWriteTime(path, Harness.Monday.AddDays(1));
+			Harness.Document(folder, "plan.txt", "second draft", Harness.Monday.AddDays(1));
 			Assert.True(host.Archive.AddSnapshotIfChanged(path, ref stored));
 			ArchiveRecord record = new ArchiveRecord("plan.txt", folder);
 			host.Archive.SetActive(record.FullName, false);
@@ -74,8 +73,7 @@ public class ArchiveTests {
 		long before;
 		using (ArchiveHost host = Harness.Start(folder)) {
 			Harness.Poll(host);
-			File.WriteAllText(path, "memo two");
-			File.SetLastWriteTime(path, Harness.Monday.AddHours(1));
+			Harness.Document(folder, "memo.txt", "memo two", Harness.Monday.AddHours(1));
 			Harness.Poll(host);
 			host.Archive.RemoveSnapshot(Harness.Record(host, path).FullName, Harness.Monday, false);
 			archivePath = host.Archive.ArchivePath;

@@ -93,8 +93,7 @@ public class DialogTests {
 		using (ArchiveHost host = Harness.Start(folder)) {
 			Harness.Record(host, waiting).Active = false;
 			Harness.Poll(host);
-			File.WriteAllText(path, "chapter two");
-			File.SetLastWriteTime(path, Harness.Monday.AddHours(1));
+			Harness.Document(folder, "thesis.txt", "chapter two", Harness.Monday.AddHours(1));
 			Harness.Poll(host);
 			ArchiveRecord record = Harness.Record(host, path);
 

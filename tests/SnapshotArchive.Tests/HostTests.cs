@@ -74,8 +74,7 @@ public class HostTests {
 			Assert.Equal(1, record.SnapshotCount);
 			Assert.Equal(0, Harness.Record(host, paused).SnapshotCount);
 
-			File.WriteAllText(changed, "version two, longer");
-			File.SetLastWriteTime(changed, Harness.Monday.AddMinutes(5));
+			Harness.Document(folder, "changed.txt", "version two, longer", Harness.Monday.AddMinutes(5));
 			host.Settings.VerboseLogging = false;
 			Harness.Poll(host);
 			Assert.Equal(2, record.SnapshotCount);
