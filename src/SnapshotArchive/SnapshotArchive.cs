@@ -79,6 +79,10 @@ namespace SnapshotArchive {
                     this.FileOpened = true;
                 }
                 catch (Exception E) {
+                    // An unreadable file is renamed aside next, so it must not stay open.
+                    if ((stream != null)) {
+                        stream.Close();
+                    }
                 }
             }
         }
@@ -275,6 +279,7 @@ namespace SnapshotArchive {
                     return entry.TimeStamp;
                 }
                 catch (Exception E) {
+                    stream.Close();
                     // With several destinations configured, a failed write moves ArchivePath to
                     // the next one. The failed snapshot is not retried, and the entry already
                     // added to documentList stays in memory.
@@ -342,8 +347,9 @@ namespace SnapshotArchive {
             this.host.Log("Removing old entries...");
             foreach (ArchiveEntry entry in this.documentList) {
                 // An entry is expired when its timestamp is earlier than now minus RemoveOlderThanDays
-                // days.
-                if ((cutoff.CompareTo(entry.TimeStamp) > 0)) {
+                // days. One already removed is counted out already.
+                if (((entry.Remove == false) 
+                            && (cutoff.CompareTo(entry.TimeStamp) > 0))) {
                     App.Archive.ArchiveRecord record = this.host.FindRecord(entry.FullName());
                     // The last remaining snapshot of a document is never pruned, however old it
                     // is.
@@ -576,6 +582,7 @@ namespace SnapshotArchive {
             BinaryReader reader = null;
             BinaryWriter writer = null;
             byte[] data = null;
+            bool writing = false;
             foreach (ArchiveEntry entry in this.documentList) {
                 if (((fileName == (entry.DirectoryName + ("\\" + entry.sName))) 
                             && timeStamp.Equals(entry.TimeStamp))) {
@@ -597,6 +604,7 @@ namespace SnapshotArchive {
                             data = new byte[(entry.Length * 2)];
                             App.Archive.Lzw.LzwDecoder.Decode(packed, data);
                         }
+                        writing = true;
                         stream = new FileStream(destination, FileMode.Create, FileAccess.Write);
                         writer = new BinaryWriter(stream);
                         writer.Write(data, 0, ((int)(entry.Length)));
@@ -604,6 +612,12 @@ namespace SnapshotArchive {
                         return true;
                     }
                     catch (Exception E) {
+                        if (writing) {
+                            // The target the user chose cannot be written, which is no fault of
+                            // the archive, so the archive stays where it is.
+                            stream.Close();
+                            return false;
+                        }
                         if ((this.host.Settings.Destinations.Count > 1)) {
                             SwitchDestination();
                             this.host.Log(("Error extracting document from archive (Operation Failed) - Switching to use destination " 
@@ -796,15 +810,23 @@ namespace SnapshotArchive {
         
         /// <summary>
         /// Size in bytes of this entry's header as BinaryWriter stores it. Each string costs its
-        /// length plus a one-byte length prefix, which holds only for ASCII text under 128
-        /// characters. 24 covers the three longs (Length, CompressedLength, FileLocation), 12 the
-        /// six short date parts, 1+1+1 the three bools and 4 the uint Color. Example: name "a.txt"
-        /// in "C:\docs" gives 5+1+7+1+24+12+3+4 = 57 bytes.
+        /// UTF-8 bytes plus a length prefix of one byte for each started 7 bits of that count. 24
+        /// covers the three longs (Length, CompressedLength, FileLocation), 12 the six short date
+        /// parts, 1+1+1 the three bools and 4 the uint Color. Example: name "a.txt" in "C:\docs"
+        /// gives 5+1+7+1+24+12+3+4 = 57 bytes.
         /// </summary>
         public int HeaderSize() {
-            return (sName.Length 
-                        + (1 
-                        + ((DirectoryName.Length + (1 + (24 + (12 + (1 + (1 + (1 + 4))))))))));
+            return (StringSize(sName) 
+                        + ((StringSize(DirectoryName) + (24 + (12 + (1 + (1 + (1 + 4))))))));
+        }
+        
+        private static int StringSize(string text) {
+            int length = System.Text.Encoding.UTF8.GetByteCount(text);
+            int size = (length + 1);
+            for (int rest = (length >> 7); (rest > 0); rest = (rest >> 7)) {
+                size++;
+            }
+            return size;
         }
         
         /// <summary>

@@ -41,13 +41,16 @@ public class ArchiveTests {
 	[Fact]
 	public void SnapshotsAreCompressedUnlessPictureTinyOrNoGain() {
 		string folder = Harness.Folder();
+		// A folder name past ASCII and past 127 bytes takes more header bytes than characters.
+		string wideFolder = Directory.CreateDirectory(Path.Combine(folder, "Ünïcödé " + new string('x', 120))).FullName;
 		string text = "";
 		for (int i = 0; i < 200; i++) text += "shield the document " + (i % 7) + "\n";
 		string[] paths = {
 			Harness.Document(folder, "notes.txt", text, Harness.Monday),
 			Harness.Document(folder, "photo.jpg", text, Harness.Monday),
 			Harness.Document(folder, "tiny.txt", "hi\n", Harness.Monday),
-			Harness.Document(folder, "empty.txt", "", Harness.Monday)};
+			Harness.Document(folder, "empty.txt", "", Harness.Monday),
+			Harness.Document(wideFolder, "notes.txt", text, Harness.Monday)};
 		using (ArchiveHost host = Harness.Start(folder)) {
 			foreach (string path in paths) {
 				long stored = -1;
@@ -62,6 +65,13 @@ public class ArchiveTests {
 			}
 			Assert.Empty(Harness.Queued(host));
 		}
+		// The decoder reads ahead of the end code, and still takes the encoder's output at its
+		// exact length.
+		byte[] data = File.ReadAllBytes(paths[0]);
+		byte[] packed = new byte[data.Length * 2 + 4];
+		int packedLength = (int) typeof(ArchiveHost).Assembly.GetType("App.Archive.Lzw.LzwEncoder").GetMethod("Encode").Invoke(null, new object[] {data, packed, data.Length});
+		Array.Resize(ref packed, packedLength);
+		Assert.Equal(data.Length, typeof(ArchiveHost).Assembly.GetType("App.Archive.Lzw.LzwDecoder").GetMethod("Decode").Invoke(null, new object[] {packed, new byte[data.Length * 2]}));
 	}
 
 	[Fact]
@@ -94,6 +104,12 @@ public class ArchiveTests {
 		string path = Harness.Document(folder, "memo.txt", "memo", Harness.Monday);
 		using (ArchiveHost host = Harness.Start(folder)) {
 			long stored = 0;
+			// A target the user chose that cannot be written is no archive error.
+			host.Archive.AddSnapshot(path, ref stored);
+			host.Settings.Destinations.Add(spare);
+			Assert.False(host.Archive.ExtractSnapshot(folder + "\\memo.txt", Harness.Monday, Path.Combine(folder, "missing", "memo.txt")));
+			Assert.Equal(folder + "\\docshld.dsv", host.Archive.ArchivePath);
+			host.Settings.Destinations.Remove(spare);
 			File.SetAttributes(host.Archive.ArchivePath, FileAttributes.Normal);
 			File.Delete(host.Archive.ArchivePath);
 			host.Archive.AddSnapshot(path, ref stored);

@@ -29,7 +29,8 @@ public class HostTests {
 		File.WriteAllText(Path.Combine(folder, "docshld.dsv"), "not an archive");
 		using (ArchiveHost host = Harness.Start(folder)) {
 			Assert.True(host.Archive.FileOpened);
-			Assert.Single(Directory.GetFiles(folder, "dserr*.dsv"));
+			// Nothing holds the renamed file open.
+			new FileStream(Assert.Single(Directory.GetFiles(folder, "dserr*.dsv")), FileMode.Open, FileAccess.Write).Close();
 			Assert.Contains("Renamed to dserr", Assert.Single(Harness.Answering(() => Harness.Click(host, "MessageTimer_Tick"), form => DialogResult.OK)));
 		}
 	}

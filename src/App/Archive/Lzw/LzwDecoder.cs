@@ -112,10 +112,11 @@ namespace App.Archive.Lzw
 
 
 		//Grabs the next 12 bits from the input, and makes them into a short.
+		//The buffer is filled ahead of the code, so past the end of the input it takes zeros.
 		static ushort InputCode(byte[] input) 
 		{
 			for(; inputBitCount <= 24; inputBitCount += 8) 
-				inputBitBuffer |= ((uint) input[inputPosition++]) << 
+				inputBitBuffer |= ((uint) (inputPosition < input.Length ? input[inputPosition++] : 0)) << 
 					(24-inputBitCount);
 			
 			ushort code = (ushort) (inputBitBuffer >> (32-bitsPerCode));
