@@ -39,8 +39,12 @@ public class LimitTests {
 		return Assert.Single(Application.OpenForms.OfType<ArchiveLimitForm>(), form => form.Visible);
 	}
 
-	static void Done(ArchiveHost host, ArchiveLimitForm form) {
-		Harness.Click(form, "button1_Click");
+	/// <summary>
+	/// Done, or with closing, the user's own close of the window, which counts as Done.
+	/// </summary>
+	static void Done(ArchiveHost host, ArchiveLimitForm form, bool closing = false) {
+		if (closing) form.Close();
+		else Harness.Click(form, "button1_Click");
 		Assert.False(form.Visible);
 		Assert.True(host.ShieldingCheckBox.Checked);
 		Assert.True(host.ShieldingCheckBox.Enabled);
@@ -52,22 +56,39 @@ public class LimitTests {
 		ArchiveRecord record;
 		using (ArchiveHost host = OverLimit(out record)) {
 			ArchiveLimitForm form = Asked(host);
+			TextBox days = (TextBox) Harness.Get(form, "daysTextBox");
 			form.RemoveRadioButton.Checked = true;
-			Assert.Equal(new[] {": Please enter the number of days"}, Harness.Answering(() => Harness.Click(form, "button1_Click"), box => DialogResult.OK));
-			Assert.True(form.Visible);
+			// Empty, past an int, and further back than the calendar goes.
+			foreach (string typed in new[] {"", "99999999999", "9999999"}) {
+				days.Text = typed;
+				Assert.Equal(new[] {": Please enter the number of days"}, Harness.Answering(() => Harness.Click(form, "button1_Click"), box => DialogResult.OK));
+				Assert.True(form.Visible);
+			}
+			// The system's shutdown closes the window without choosing for the user.
+			FormClosingEventArgs shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+			Assert.Empty(Harness.Answering(() => Harness.Call(form, "OverflowForm_Closing", form, shutdown), box => DialogResult.OK));
+			Assert.False(shutdown.Cancel);
+			Assert.False(host.ShieldingCheckBox.Checked);
 			form.IgnoreRadioButton.Checked = true;
-			Done(host, form);
+			Done(host, form, true);
 			Harness.Poll(host);
 			Assert.True(host.ShieldingCheckBox.Checked);
+			// A third snapshot, and the oldest removed by hand before the limit is dealt with.
+			byte[] data = new byte[600000];
+			new Random(8).NextBytes(data);
+			File.WriteAllBytes(record.FullName.Replace('\\', '/'), data);
+			File.SetLastWriteTime(record.FullName.Replace('\\', '/'), DateTime.Now.AddHours(-1));
 			Harness.Poll(host);
+			host.Archive.RemoveSnapshot(record.FullName, (DateTime) host.Archive.GetSnapshotTimes(record.FullName)[0], false);
+			host.Archive.UpdateSummary();
 
 			form = Asked(host);
-			((TextBox) Harness.Get(form, "daysTextBox")).Text = "3";
+			((TextBox) Harness.Get(form, "daysTextBox")).Text = "0";
 			Done(host, form);
-			for (int wait = 0; wait < 200 && (record.SnapshotCount > 1 || host.Archive.DiskSpaceUsed > 1048576 || host.ArchiveBusy); wait++) Thread.Sleep(50);
+			for (int wait = 0; wait < 200 && (record.SnapshotCount > 1 || host.ArchiveBusy || host.StatusLabel.Text != "Idle"); wait++) Thread.Sleep(50);
 			Assert.Equal(1, record.SnapshotCount);
 			Assert.InRange(new FileInfo(host.Archive.ArchivePath).Length, 600000, 1048576);
-			Assert.Equal(DateTime.Now.AddDays(-1).Date, ((DateTime) Assert.Single(host.Archive.GetSnapshotTimes(record.FullName))).Date);
+			Assert.Equal(DateTime.Now.AddHours(-1).Date, ((DateTime) Assert.Single(host.Archive.GetSnapshotTimes(record.FullName))).Date);
 		}
 	}
 

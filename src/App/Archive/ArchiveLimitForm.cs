@@ -275,7 +275,7 @@ namespace App.Archive
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "Archive Size Limit Reached";
 			this.TopMost = true;
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.OverflowForm_Closing);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.OverflowForm_Closing);
 			this.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.OverflowForm_KeyPress);
 			this.remediesGroupBox.ResumeLayout(false);
 			this.ResumeLayout(false);
@@ -287,11 +287,14 @@ namespace App.Archive
 		{
 			if (IgnoreRadioButton.Checked) //Just ignore it
 				host.IgnoreArchiveLimit = true;
+            int days;
             if (RemoveRadioButton.Checked)
             {
-                if (daysTextBox.Text.Length > 0)
+                // A pasted text or a count of days further back than the calendar goes is refused
+                // like an empty box.
+                if (int.TryParse(daysTextBox.Text, out days) && days <= DateTime.Now.Subtract(DateTime.MinValue).Days)
                 {
-                    host.RemoveOlderThanDays = int.Parse(daysTextBox.Text);
+                    host.RemoveOlderThanDays = days;
                     host.RemoveOldSnapshots = true;
                 }
                 else
@@ -338,8 +341,12 @@ namespace App.Archive
 			increaseRadioButton.Checked = true;
 		}
 
-		private void OverflowForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		private void OverflowForm_Closing(object sender, System.Windows.Forms.FormClosingEventArgs e)
 		{
+			// Only the user's own close is taken as Done; the program's exit and the system's
+			// shutdown go ahead.
+			if (e.CloseReason != CloseReason.UserClosing)
+				return;
 			e.Cancel = true;
 			button1_Click(sender, e);
 		}
