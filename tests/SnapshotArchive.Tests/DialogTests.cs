@@ -15,6 +15,8 @@ public class DialogTests {
 		string found = Harness.Document(folder, "found.txt", "found", Harness.Monday);
 		string nested = Harness.Document(folder, "sub/nested.txt", "nested", Harness.Monday);
 		Harness.Document(folder, "other.doc", "other", Harness.Monday);
+		// A subfolder the user may not read: this one even root may not list.
+		System.Diagnostics.Process.Start("ln", "-s /proc/1/map_files " + Path.Combine(folder, "locked")).WaitForExit();
 		Harness.Listed(folder, listed);
 		using (ArchiveHost host = Harness.Start(folder)) {
 			Harness.Record(host, listed).Active = false;
@@ -38,6 +40,25 @@ public class DialogTests {
 
 			dialog.FolderTextBox.Text = folder;
 			dialog.SubFoldersCheckBox.Checked = true;
+			// The first search is held in its second folder, where adding what it found stops it;
+			// while that is added, the user removes a found file.
+			TextBox status = (TextBox) Harness.Get(dialog, "statusTextBox");
+			System.Threading.ManualResetEvent held = new System.Threading.ManualResetEvent(false);
+			int ui = System.Threading.Thread.CurrentThread.ManagedThreadId, shown = 0;
+			status.TextChanged += delegate {
+				if (System.Threading.Thread.CurrentThread.ManagedThreadId == ui) return;
+				shown++;
+				if (shown == 2) {
+					held.Set();
+					System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+				}
+				if (shown == 3) files.Items.RemoveAt(1);
+			};
+			Harness.Click(dialog, "FindButton_Click");
+			Assert.True(held.WaitOne(20000));
+			Harness.Click(dialog, "SaveButton_Click");
+			Harness.Join(dialog, "addThread");
+			Assert.Equal(2, host.Records.Count);
 			Harness.Click(dialog, "FindButton_Click");
 			Harness.Join(dialog, "searchThread");
 			Assert.Equal(new[] {found, listed, nested}, files.Items.Cast<string>().OrderBy(name => name));
@@ -95,6 +116,8 @@ public class DialogTests {
 			Harness.Poll(host);
 			Harness.Document(folder, "thesis.txt", "chapter two", Harness.Monday.AddHours(1));
 			Harness.Poll(host);
+			Harness.Document(folder, "thesis.txt", "chapter three", Harness.Monday.AddHours(2));
+			Harness.Poll(host);
 			ArchiveRecord record = Harness.Record(host, path);
 
 			Harness.Record(host, waiting).ListItem.Selected = true;
@@ -104,8 +127,13 @@ public class DialogTests {
 			Assert.Equal(new[] {"SnapshotDetailForm"}, Harness.Answering(() => Harness.Click(host, "RecordsListView_DoubleClick"), form => DialogResult.Cancel));
 
 			SnapshotDetailForm detail = new SnapshotDetailForm(host, record);
+			detail.Show();
 			ListBox snapshots = (ListBox) Harness.Get(detail, "snapshotListBox");
-			Assert.Equal(2, snapshots.Items.Count);
+			Assert.Equal(3, snapshots.Items.Count);
+			// The remove worker reloads the list and closes the window on the windows' own thread.
+			System.Collections.Generic.List<int> threads = new System.Collections.Generic.List<int>();
+			snapshots.SelectedIndexChanged += delegate { threads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId); };
+			detail.FormClosing += delegate { threads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId); };
 			Harness.Click(detail, "openButton_Click");
 			Harness.Join(detail, "openThread");
 			string copy = (string) Harness.Get(detail, "tempFilePath");
@@ -122,16 +150,20 @@ public class DialogTests {
 
 			Assert.Equal(new[] {"Remove Snapshots: Are you sure you want to remove the selected snapshots for this document?"}, Harness.Answering(() => Harness.Click(detail, "removeButton_Click"), box => DialogResult.Yes));
 			Harness.Join(detail, "removeThread");
-			Assert.Equal(Harness.Monday.AddHours(1), Assert.Single(host.Archive.GetSnapshotTimes(record.FullName)));
-			Assert.Single(snapshots.Items);
+			Assert.Equal(new object[] {Harness.Monday.AddHours(1), Harness.Monday.AddHours(2)}, host.Archive.GetSnapshotTimes(record.FullName).ToArray());
+			Assert.Equal(2, snapshots.Items.Count);
 			Assert.Equal(host.Archive.GetCompressedSize(record.FullName), record.TotalSize);
 
-			snapshots.SelectedIndex = 0;
+			// Removing all of several is removing the last.
+			snapshots.SetSelected(1, true);
 			Assert.StartsWith("Remove Snapshots: You are about to remove the last snapshot", Assert.Single(Harness.Answering(() => Harness.Click(detail, "removeButton_Click"), box => DialogResult.Yes)));
 			Harness.Join(detail, "removeThread");
 			Assert.DoesNotContain(record, host.Records.Cast<ArchiveRecord>());
 			Assert.DoesNotContain(record.ListItem, host.RecordsListView.Items.Cast<ListViewItem>());
 			Assert.DoesNotContain("thesis.txt", File.ReadAllText(Path.Combine(folder, "docshld.lst")));
+			Assert.False(detail.Visible);
+			Assert.NotEmpty(threads);
+			Assert.All(threads, thread => Assert.Equal(System.Threading.Thread.CurrentThread.ManagedThreadId, thread));
 
 			host.Settings.TempFiles.Add(copy);
 			host.SnapshotOpened = true;

@@ -67,8 +67,13 @@ static class Harness {
 		Click(host, "PollTimer_Tick");
 	}
 
+	/// <summary>
+	/// Waits for a worker while handling the window messages it sends to the main window.
+	/// </summary>
 	public static void Join(object form, string threadField) {
-		Assert.True(((System.Threading.Thread) Get(form, threadField)).Join(20000));
+		System.Threading.Thread thread = (System.Threading.Thread) Get(form, threadField);
+		for (int wait = 0; wait < 2000 && !thread.Join(10); wait++) Application.DoEvents();
+		Assert.False(thread.IsAlive);
 	}
 
 	/// <summary>

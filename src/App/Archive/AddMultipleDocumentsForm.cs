@@ -355,8 +355,9 @@ namespace App.Archive {
 			}
 			if (host.DebugMode) host.Log("DEBUG - Add shielded files thread begin");
 			waitLabel.Text="Adding documents...";
-			// Each listed path is either a new record or an existing one to mark shielded.
-			foreach (string file in this.filesListBox.Items) {
+			// Each listed path is either a new record or an existing one to mark shielded. The paths
+			// are copied first, since the user or a search may change the list meanwhile.
+			foreach (string file in new ArrayList(this.filesListBox.Items)) {
 				this.statusTextBox.Text=file;
 				ArchiveRecord record=host.FindRecord(file);
 				if (record==null) {
@@ -411,6 +412,7 @@ namespace App.Archive {
 				if (this.searching) {
 					this.searchThread.Abort();
 					this.cancelSearchButton.Enabled=false;
+					this.searching=false;
 				}
 				this.addThread=new System.Threading.Thread(new System.Threading.ThreadStart(this.AddDocuments));
 				this.addThread.Start();
@@ -464,8 +466,14 @@ namespace App.Archive {
 			if (this.SubFoldersCheckBox.Checked) {
 				// Recurse subfolders
 				string[] subFolders=Directory.GetDirectories(folder);
-				// Depth-first recursion through every subfolder when the box is ticked.
-				foreach (string subFolder in subFolders) this.SearchFolder(subFolder,extensions);
+				// Depth-first recursion through every subfolder when the box is ticked; one the user
+				// may not read is passed over.
+				foreach (string subFolder in subFolders) {
+					try {
+						this.SearchFolder(subFolder,extensions);
+					} catch (UnauthorizedAccessException) {
+					}
+				}
 			}
 		}
 		

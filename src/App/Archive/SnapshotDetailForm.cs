@@ -278,8 +278,6 @@ namespace App.Archive {
       }
       host.Busy = true;
 
-      if (host.Settings.VerboseLogging)
-        host.Log("Saved snapshot of " + record.FullName + " to " + saveFileDialog.FileName);
       // SelectedIndex in a multi-select list is the lowest selected index; the click handler
       // allows only one selection.
       if (!host.Archive.ExtractSnapshot(record.FullName, (DateTime)snapshotDates[snapshotListBox.SelectedIndex], saveFileDialog.FileName)) {
@@ -290,6 +288,8 @@ namespace App.Archive {
         message.Icon = MessageBoxIcon.Error;
         host.MessageQueue.Enqueue(message);
       }
+      else if (host.Settings.VerboseLogging)
+        host.Log("Saved snapshot of " + record.FullName + " to " + saveFileDialog.FileName);
 
       host.Busy = false;
     }
@@ -358,22 +358,23 @@ namespace App.Archive {
         host.Archive.RemoveSnapshot(record.FullName, (DateTime)snapshotDates[snapshotListBox.SelectedIndices[i]], false);
       host.Archive.UpdateSummary();
 
-      host.RefreshDisplay();
+      // The windows are changed on the main window's thread, which outlives this dialog.
+      host.Invoke(new MethodInvoker(host.RefreshDisplay));
 
       if (!removingLast) {
         // After removal the record is refreshed and the dialog reloads the remaining dates.
         record.TotalSize = host.Archive.GetCompressedSize(record.FullName);
-        host.UpdateRecord(record);
+        host.Invoke(new MethodInvoker(() => host.UpdateRecord(record)));
         host.SaveRecords();
-        LoadSnapshots();
+        host.Invoke(new MethodInvoker(LoadSnapshots));
       }
       else {
         // Last snapshot gone: the record leaves the host list and its list view item, then the
         // dialog closes.
-        host.RecordsListView.Items.Remove(record.ListItem);
+        host.Invoke(new MethodInvoker(() => host.RecordsListView.Items.Remove(record.ListItem)));
         host.Records.Remove(record);
         host.SaveRecords();
-        this.Close();
+        host.Invoke(new MethodInvoker(Close));
       }
 
       host.Busy = false;
@@ -390,9 +391,8 @@ namespace App.Archive {
         MessageBox.Show("Please select one or more snapshots to remove", "Remove Snapshots", MessageBoxButtons.OK, MessageBoxIcon.Information);
       }
       else {
-        // Checks the total item count, not the selection: removing one of one always takes the
-        // last-snapshot path.
-        if (snapshotListBox.Items.Count == 1) {
+        // Removing every snapshot, one of one or all of several, takes the last-snapshot path.
+        if (snapshotListBox.SelectedItems.Count == snapshotListBox.Items.Count) {
           DialogResult result = MessageBox.Show("You are about to remove the last snapshot for this document.\nIf you remove it, this document will no longer be protected.\nIf you want to protect it in the future you will need to add it again.\n\nAre you sure you want to remove the last snapshot?", "Remove Snapshots", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
           if (!result.Equals(DialogResult.Yes))
             return;
