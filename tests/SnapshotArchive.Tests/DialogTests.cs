@@ -38,6 +38,11 @@ public class DialogTests {
 			dialog.FolderTextBox.Text = Path.Combine(folder, "none");
 			Assert.Equal(new[] {"Search for Files: Please enter a valid folder from which to begin the search"}, Harness.Answering(() => Harness.Click(dialog, "FindButton_Click"), box => DialogResult.OK));
 
+			dialog.FolderTextBox.Text = Path.Combine(folder, "locked");
+			Harness.Click(dialog, "FindButton_Click");
+			Harness.Join(dialog, "searchThread");
+			Assert.Empty(files.Items);
+
 			dialog.FolderTextBox.Text = folder;
 			dialog.SubFoldersCheckBox.Checked = true;
 			// The first search is held in its second folder, where adding what it found stops it;

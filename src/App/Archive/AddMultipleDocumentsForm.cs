@@ -437,7 +437,11 @@ namespace App.Archive {
 				string extension=docType.Substring(start+1,end-start-1);
 				extensions[index++]=extension;
 			}
-			this.SearchFolder(this.FolderTextBox.Text,extensions);
+			// A chosen folder the user may not read ends the search as one with nothing found.
+			try {
+				this.SearchFolder(this.FolderTextBox.Text,extensions);
+			} catch (UnauthorizedAccessException) {
+			}
 			this.waitLabel.Text="Done";
 			this.cancelSearchButton.Enabled=false;
 			this.searching=false;
