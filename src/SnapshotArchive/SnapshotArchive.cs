@@ -297,9 +297,9 @@ namespace SnapshotArchive {
                         this.host.MessageQueue.Enqueue(switchMessage);
                     }
                     else {
-                        this.host.Log(("Fatal archive error adding snapshot - could not switch to new destination because only a single destination is defined" + ""));
+                        this.host.Log("Fatal archive error adding snapshot - could not switch to new destination because only a single destination is defined");
                         App.Archive.Message fatalMessage = new App.Archive.Message();
-                        fatalMessage.Text = ("Error when adding snapshot.  Cannot switch to new destination because only a single destination is defined" + "");
+                        fatalMessage.Text = "Error when adding snapshot.  Cannot switch to new destination because only a single destination is defined";
                         fatalMessage.Caption = "Fatal Archive Error";
                         fatalMessage.Buttons = MessageBoxButtons.OK;
                         fatalMessage.Icon = MessageBoxIcon.Error;
@@ -308,12 +308,12 @@ namespace SnapshotArchive {
                 }
             }
             catch (Exception E) {
-                message = ((("There was an error preparing a snapshot of " 
-                            + (fileName + " while trying to add to archive")) + ""));
+                message = ("There was an error preparing a snapshot of " 
+                            + (fileName + " while trying to add to archive"));
                 this.host.Log(message);
                 App.Archive.Message errorMessage = new App.Archive.Message();
-                errorMessage.Text = (("There was an error preparing a snapshot of " 
-                            + (fileName + " while trying to add to archive")) + "");
+                errorMessage.Text = ("There was an error preparing a snapshot of " 
+                            + (fileName + " while trying to add to archive"));
                 errorMessage.Caption = "Add File Error";
                 errorMessage.Buttons = MessageBoxButtons.OK;
                 errorMessage.Icon = MessageBoxIcon.Error;
@@ -355,7 +355,7 @@ namespace SnapshotArchive {
                     // is.
                     if (((record != null) 
                                 && (record.SnapshotCount > 1))) {
-                        ((Control)(this.host.StatusLabel)).Text = ("Overflow action - deleting old snapshot of " 
+                        this.host.StatusLabel.Text = ("Overflow action - deleting old snapshot of " 
                                     + record.FullName);
                         record.SnapshotCount--;
                         // Only the in-memory entry is flagged here; ArchiveChanged tells the host
@@ -453,7 +453,7 @@ namespace SnapshotArchive {
                             // The header is rewritten over itself. Its size does not change
                             // because only fixed-width fields differ, so the data that follows is
                             // untouched.
-                            stream.Seek(((long)(entry.HeaderLocation)), SeekOrigin.Begin);
+                            stream.Seek(entry.HeaderLocation, SeekOrigin.Begin);
                             entry.Write(writer);
                             writer.Close();
                             stream.Close();
@@ -497,7 +497,7 @@ namespace SnapshotArchive {
                         File.SetAttributes(this.ArchivePath, FileAttributes.Normal);
                         FileStream stream = new FileStream(this.ArchivePath, FileMode.Open, FileAccess.ReadWrite);
                         BinaryWriter writer = new BinaryWriter(stream);
-                        stream.Seek(((long)(entry.HeaderLocation)), SeekOrigin.Begin);
+                        stream.Seek(entry.HeaderLocation, SeekOrigin.Begin);
                         entry.Write(writer);
                         writer.Close();
                         stream.Close();
@@ -541,7 +541,7 @@ namespace SnapshotArchive {
                         File.SetAttributes(this.ArchivePath, FileAttributes.Normal);
                         FileStream stream = new FileStream(this.ArchivePath, FileMode.Open, FileAccess.ReadWrite);
                         BinaryWriter writer = new BinaryWriter(stream);
-                        stream.Seek(((long)(entry.HeaderLocation)), SeekOrigin.Begin);
+                        stream.Seek(entry.HeaderLocation, SeekOrigin.Begin);
                         entry.Write(writer);
                         writer.Close();
                         stream.Close();
@@ -653,10 +653,9 @@ namespace SnapshotArchive {
         /// </summary>
         public void Compact() {
             Random random = new Random();
-            string tempPath = (((string)(this.host.Settings.Destinations[0])) 
-                        + ("" 
+            string tempPath = (this.host.Settings.Destinations[0] 
                         + ("\\dstmp" 
-                        + (random.Next(10000) + ".bin"))));
+                        + (random.Next(10000) + ".bin")));
             ArrayList newList = new ArrayList();
             try {
                 FileStream source = new FileStream(this.ArchivePath, FileMode.Open, FileAccess.Read);
@@ -708,10 +707,9 @@ namespace SnapshotArchive {
                     this.host.MessageQueue.Enqueue(switchMessage);
                 }
                 else {
-                    this.host.Log(("Fatal archive maintenance error - cannot correct because only a single destination is defined" + ""));
+                    this.host.Log("Fatal archive maintenance error - cannot correct because only a single destination is defined");
                     App.Archive.Message fatalMessage = new App.Archive.Message();
-                    fatalMessage.Text = ("Cannot switch to new destination because only a single destination is defined" 
-                                + "");
+                    fatalMessage.Text = "Cannot switch to new destination because only a single destination is defined";
                     fatalMessage.Caption = "Fatal Archive Maintenance Error";
                     fatalMessage.Buttons = MessageBoxButtons.OK;
                     fatalMessage.Icon = MessageBoxIcon.Error;
@@ -742,7 +740,7 @@ namespace SnapshotArchive {
                     // Skips over the payload to reach the next header. FileLocation is not used
                     // here, so entries must lie back to back: header, then CompressedLength bytes
                     // of data.
-                    reader.BaseStream.Seek(((long)(entry.CompressedLength)), SeekOrigin.Current);
+                    reader.BaseStream.Seek(entry.CompressedLength, SeekOrigin.Current);
                 }
                 catch (Exception E) {
                     break;

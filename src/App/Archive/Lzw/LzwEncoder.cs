@@ -135,11 +135,11 @@ namespace App.Archive.Lzw
 			{
 				
 				if(codeValues[hashIndex] == -1)
-					return((int) hashIndex);
+					return(hashIndex);
 
 				if(prefixCodes[hashIndex] == prefix && 
 					appendChars[hashIndex] == character)
-					return((int) hashIndex);
+					return(hashIndex);
 				
 				hashIndex -= offset;
 
