@@ -44,7 +44,7 @@ public class LimitTests {
 	/// </summary>
 	static void Done(ArchiveHost host, ArchiveLimitForm form, bool closing = false) {
 		if (closing) form.Close();
-		else Harness.Click(form, "button1_Click");
+		else Harness.Click(form, "doneButton_Click");
 		Assert.False(form.Visible);
 		Assert.True(host.ShieldingCheckBox.Checked);
 		Assert.True(host.ShieldingCheckBox.Enabled);
@@ -61,7 +61,7 @@ public class LimitTests {
 			// Empty, past an int, and further back than the calendar goes.
 			foreach (string typed in new[] {"", "99999999999", "9999999"}) {
 				days.Text = typed;
-				Assert.Equal(new[] {": Please enter the number of days"}, Harness.Answering(() => Harness.Click(form, "button1_Click"), box => DialogResult.OK));
+				Assert.Equal(new[] {": Please enter the number of days"}, Harness.Answering(() => Harness.Click(form, "doneButton_Click"), box => DialogResult.OK));
 				Assert.True(form.Visible);
 			}
 			// The system's shutdown closes the window without choosing for the user.

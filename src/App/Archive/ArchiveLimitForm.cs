@@ -186,7 +186,7 @@ namespace App.Archive
 			this.doneButton.Name = "button1";
 			this.doneButton.TabIndex = 7;
 			this.doneButton.Text = "Done";
-			this.doneButton.Click += new System.EventHandler(this.button1_Click);
+			this.doneButton.Click += new System.EventHandler(this.doneButton_Click);
 			// 
 			// groupBox1
 			// 
@@ -226,7 +226,7 @@ namespace App.Archive
 			this.megabytesTextBox.Text = "";
 			this.megabytesTextBox.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
 			this.megabytesTextBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.IncreaseArchiveSize_KeyPress);
-			this.megabytesTextBox.TextChanged += new System.EventHandler(this.MGTextBox_TextChanged);
+			this.megabytesTextBox.TextChanged += new System.EventHandler(this.megabytesTextBox_TextChanged);
 			// 
 			// increaseRadioButton
 			// 
@@ -283,7 +283,7 @@ namespace App.Archive
 		}
 		#endregion
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void doneButton_Click(object sender, System.EventArgs e)
 		{
 			if (IgnoreRadioButton.Checked) //Just ignore it
 				host.IgnoreArchiveLimit = true;
@@ -336,7 +336,7 @@ namespace App.Archive
 			RemoveRadioButton.Checked = true;
 		}
 
-		private void MGTextBox_TextChanged(object sender, System.EventArgs e)
+		private void megabytesTextBox_TextChanged(object sender, System.EventArgs e)
 		{
 			increaseRadioButton.Checked = true;
 		}
@@ -348,7 +348,7 @@ namespace App.Archive
 			if (e.CloseReason != CloseReason.UserClosing)
 				return;
 			e.Cancel = true;
-			button1_Click(sender, e);
+			doneButton_Click(sender, e);
 		}
 
 		private void IncreaseArchiveSize_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
