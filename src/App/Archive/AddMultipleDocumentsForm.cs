@@ -378,7 +378,7 @@ namespace App.Archive {
 					// Percentage of the analyzer's total score, in integer math: a score of 37 out
 					// of 200 gives 18%.
 					item.SubItems.Add(""+((record.Score*100)/host.Analyzer.TotalScore)+"%");
-					item=this.host.RecordsListView.Items.Add(item);
+					this.host.RecordsListView.Items.Add(item);
 				} else {
 					record.Active=true;
 					ListViewItem existingItem=record.ListItem;

@@ -135,9 +135,9 @@ namespace App.Archive {
     }
 
     void browseButton_Click(object sender, System.EventArgs e) {
-      DialogResult resultenum = openFileDialog.ShowDialog();
+      DialogResult result = openFileDialog.ShowDialog();
       // On cancel the text box keeps whatever was there before.
-      if (resultenum.Equals(System.Windows.Forms.DialogResult.OK))
+      if (result.Equals(System.Windows.Forms.DialogResult.OK))
         FileTextBox.Text = openFileDialog.FileName;
     }
   }

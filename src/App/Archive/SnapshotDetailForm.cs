@@ -242,7 +242,7 @@ namespace App.Archive {
           // Marks the copy read-only before launching it, so edits in the opened program do not go
           // back into the temp snapshot.
           File.SetAttributes(tempFilePath, FileAttributes.ReadOnly);
-          System.Diagnostics.Process process = System.Diagnostics.Process.Start(tempFilePath);
+          System.Diagnostics.Process.Start(tempFilePath);
           // The temp path is added to a list on host.Settings before host.SnapshotOpened is set.
           host.Settings.TempFiles.Add(tempFilePath);
           host.SnapshotOpened = true;
