@@ -437,11 +437,7 @@ namespace App.Archive {
 				string extension=docType.Substring(start+1,end-start-1);
 				extensions[index++]=extension;
 			}
-			// A chosen folder the user may not read ends the search as one with nothing found.
-			try {
-				this.SearchFolder(this.FolderTextBox.Text,extensions);
-			} catch (UnauthorizedAccessException) {
-			}
+			this.SearchFolder(this.FolderTextBox.Text,extensions);
 			this.waitLabel.Text="Done";
 			this.cancelSearchButton.Enabled=false;
 			this.searching=false;
@@ -460,24 +456,23 @@ namespace App.Archive {
 
 		private void SearchFolder(string folder,string[] extensions) {
 			this.statusTextBox.Text=folder;
-			for (int i=0;i<extensions.Length;i++) {
-				// The pattern is "*" plus the extension, for example "*.doc".
-				string[] files=Directory.GetFiles(folder,"*"+extensions[i]);
-				// Files already listed are skipped, so a path matched by two types or found by an
-				// earlier search is shown once.
-				foreach (string file in files) if (!filesListBox.Items.Contains(file)) filesListBox.Items.Add(file);
-			}
-			if (this.SubFoldersCheckBox.Checked) {
-				// Recurse subfolders
-				string[] subFolders=Directory.GetDirectories(folder);
-				// Depth-first recursion through every subfolder when the box is ticked; one the user
-				// may not read is passed over.
-				foreach (string subFolder in subFolders) {
-					try {
-						this.SearchFolder(subFolder,extensions);
-					} catch (UnauthorizedAccessException) {
-					}
+			// A folder the user may not read is passed over with all below it; when it is the
+			// chosen folder, the search ends with nothing found.
+			try {
+				for (int i=0;i<extensions.Length;i++) {
+					// The pattern is "*" plus the extension, for example "*.doc".
+					string[] files=Directory.GetFiles(folder,"*"+extensions[i]);
+					// Files already listed are skipped, so a path matched by two types or found by an
+					// earlier search is shown once.
+					foreach (string file in files) if (!filesListBox.Items.Contains(file)) filesListBox.Items.Add(file);
 				}
+				if (this.SubFoldersCheckBox.Checked) {
+					// Recurse subfolders
+					string[] subFolders=Directory.GetDirectories(folder);
+					// Depth-first recursion through every subfolder when the box is ticked.
+					foreach (string subFolder in subFolders) this.SearchFolder(subFolder,extensions);
+				}
+			} catch (UnauthorizedAccessException) {
 			}
 		}
 		
