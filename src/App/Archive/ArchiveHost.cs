@@ -72,8 +72,8 @@ namespace App.Archive {
 			// The records come first; opening the archive merges its entries into them.
 			LoadRecords();
 			string archivePath=Settings.Destinations[Settings.DestinationIndex]+"\\docshld.dsv";
-			if (File.Exists(archivePath)) Archive=new SnapshotArchive.DocumentArchive(archivePath,Records,this);
-			if (Archive==null || !Archive.FileOpened) Archive=new SnapshotArchive.DocumentArchive(archivePath,this);
+			Archive=new SnapshotArchive.DocumentArchive(archivePath,Records,this);
+			if (!Archive.FileOpened) Archive=new SnapshotArchive.DocumentArchive(archivePath,this);
 			if (Archive.ShuffleNeeded) Archive.Compact();
 			foreach (ArchiveRecord record in Records) AddRecordItem(record);
 			for (int i=0;i<Settings.DocumentTypes.Count;i++) DocumentTypesList.Items.Add(Settings.DocumentTypes[i],Settings.DocumentTypeChecked[i] is bool && (bool) Settings.DocumentTypeChecked[i]);
