@@ -378,19 +378,23 @@ namespace App.Archive {
 					// Percentage of the analyzer's total score, in integer math: a score of 37 out
 					// of 200 gives 18%.
 					item.SubItems.Add(""+((record.Score*100)/host.Analyzer.TotalScore)+"%");
-					this.host.RecordsListView.Items.Add(item);
+					// The main window's list is changed on its own thread, so that no paint of it
+					// falls between two changes.
+					host.Invoke(new MethodInvoker(() => this.host.RecordsListView.Items.Add(item)));
 				} else {
 					record.Active=true;
 					ListViewItem existingItem=record.ListItem;
 					// Sub-items are removed from index 4 down to 2 so earlier removals do not
 					// shift the later indexes; the three are then added back in the same column
 					// order.
-					existingItem.SubItems.RemoveAt(4);
-					existingItem.SubItems.RemoveAt(3);
-					existingItem.SubItems.RemoveAt(2);
-					existingItem.SubItems.Add("Yes");
-					existingItem.SubItems.Add(""+record.Status);
-					existingItem.SubItems.Add(""+((record.Score*100)/host.Analyzer.TotalScore)+"%");
+					host.Invoke(new MethodInvoker(delegate {
+						existingItem.SubItems.RemoveAt(4);
+						existingItem.SubItems.RemoveAt(3);
+						existingItem.SubItems.RemoveAt(2);
+						existingItem.SubItems.Add("Yes");
+						existingItem.SubItems.Add(""+record.Status);
+						existingItem.SubItems.Add(""+((record.Score*100)/host.Analyzer.TotalScore)+"%");
+					}));
 				}
 			}
 			waitLabel.Text="Done";
