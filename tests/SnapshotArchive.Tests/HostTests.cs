@@ -117,6 +117,26 @@ public class HostTests {
 	}
 
 	[Fact]
+	public void DialogsTheMainWindowShowsAreDisposedOnceDone() {
+		string folder = Harness.Folder();
+		string path = Harness.Document(folder, "memo.txt", "memo", Harness.Monday);
+		Harness.Listed(folder, path);
+		using (ArchiveHost host = Harness.Start(folder)) {
+			Harness.Poll(host);
+			Harness.Record(host, path).ListItem.Selected = true;
+			System.Collections.Generic.List<Form> shown = new System.Collections.Generic.List<Form>();
+			foreach (string handler in new[] {"AddDocumentButton_Click", "AddMultipleButton_Click", "RecordsListView_DoubleClick"}) {
+				Harness.Answering(() => Harness.Click(host, handler), form => {
+					shown.Add(form);
+					return DialogResult.Cancel;
+				});
+			}
+			Assert.Equal(3, shown.Count);
+			Assert.All(shown, form => Assert.True(form.IsDisposed, form.GetType().Name));
+		}
+	}
+
+	[Fact]
 	public void ColumnClickSortsAndTheSameColumnReverses() {
 		string folder = Harness.Folder();
 		File.WriteAllText(Path.Combine(folder, "docshld.lst"), "/a\\b.txt\tTrue\t1\t1048576\t0\n/a\\c.txt\tTrue\t1\t52429\t0\n/a\\a.txt\tTrue\t1\t440402\t0\n");

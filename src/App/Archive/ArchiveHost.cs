@@ -452,14 +452,20 @@ namespace App.Archive {
 		private void RecordsListView_DoubleClick(object sender,EventArgs e) {
 			ArchiveRecord record=SelectedRecord();
 			if (record==null) return;
-			if (record.SnapshotCount>0) new SnapshotDetailForm(this,record).ShowDialog(this);
+			// A dialog shown with ShowDialog is disposed here, once it is done with; left to the
+			// finalizer, it would be disposed after GDI+ has shut down at exit.
+			if (record.SnapshotCount>0) {
+				using (SnapshotDetailForm form=new SnapshotDetailForm(this,record)) form.ShowDialog(this);
+			}
 			else Tell("There is no snapshot of "+record.FullName+" yet","Shielded Document Detail");
 		}
 
 		private void AddDocumentButton_Click(object sender,EventArgs e) {
-			AddSingleDocumentForm form=new AddSingleDocumentForm();
-			if (form.ShowDialog(this)!=DialogResult.OK) return;
-			string fileName=form.FileTextBox.Text;
+			string fileName;
+			using (AddSingleDocumentForm form=new AddSingleDocumentForm()) {
+				if (form.ShowDialog(this)!=DialogResult.OK) return;
+				fileName=form.FileTextBox.Text;
+			}
 			if (fileName.Length==0 || !File.Exists(fileName)) {
 				Tell("Please enter a document that exists","Add Document");
 				return;
@@ -483,7 +489,7 @@ namespace App.Archive {
 		}
 
 		private void AddMultipleButton_Click(object sender,EventArgs e) {
-			new AddMultipleDocumentsForm(this).ShowDialog();
+			using (AddMultipleDocumentsForm form=new AddMultipleDocumentsForm(this)) form.ShowDialog();
 		}
 
 		private void ActiveButton_Click(object sender,EventArgs e) {
@@ -498,9 +504,10 @@ namespace App.Archive {
 		private void ColorButton_Click(object sender,EventArgs e) {
 			ArchiveRecord record=SelectedRecord();
 			if (record==null) return;
-			ColorDialog dialog=new ColorDialog();
-			if (dialog.ShowDialog(this)!=DialogResult.OK) return;
-			record.Color=(uint) dialog.Color.ToArgb();
+			using (ColorDialog dialog=new ColorDialog()) {
+				if (dialog.ShowDialog(this)!=DialogResult.OK) return;
+				record.Color=(uint) dialog.Color.ToArgb();
+			}
 			Archive.SetColor(record.FullName,record.Color);
 			UpdateRecord(record);
 			SaveRecords();
